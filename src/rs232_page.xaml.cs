@@ -18,15 +18,17 @@ namespace FWTool
     /// </summary>
     public partial class rs232_page : Page
     {
-        private MainWindow parentWindow;
+        private MainWindow parentWindow = Application.Current.MainWindow as MainWindow;
         List<RS232> rs232List = new List<RS232>();
         private RS232ViewModel viewmodel { get; set; }
         public rs232_page()
         {
-            InitializeComponent();
-            setCombobox();
+            // DataContext is set before InitializeComponent, so the combo's ItemsSource binding
+            // holds the list at once and the selections made below stay.
             viewmodel = new RS232ViewModel();
             this.DataContext = viewmodel;
+            InitializeComponent();
+            setCombobox();
             getSerialPort();
             this.Loaded += Page_Loaded;
         }

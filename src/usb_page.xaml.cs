@@ -26,7 +26,7 @@ namespace FWTool
         /// </summary>
         private static string logPath = Environment.CurrentDirectory + "/log";
         private string OSVersion;
-        private MainWindow parentWindow;
+        private MainWindow parentWindow = Application.Current.MainWindow as MainWindow;
         public MainWindow ParentWindow
         {
             get { return parentWindow; }
@@ -35,9 +35,11 @@ namespace FWTool
         
         public usb_page()
         {
-            InitializeComponent();
+            // DataContext is set before InitializeComponent, so the combo's ItemsSource binding
+            // holds the list at once and the selections made below stay.
             viewmodel = new FWTool.ViewModels.USBViewModel();
             this.DataContext = viewmodel;
+            InitializeComponent();
             OperatingSystem os = Environment.OSVersion;
             OSVersion = os.Version.Major.ToString() + "." + os.Version.Minor.ToString();
             // A registry failure at construction is written to the daily error log rather than
@@ -287,7 +289,8 @@ namespace FWTool
                     {
                         // The path was lower-cased as a whole, so the serial is put back in its
                         // original case. On 5.1 the path is kept here for getUSBPAHT; on other
-                        // versions it goes to the parent window, which must already be set.
+                        // versions it goes to the parent window, the main window from the page's
+                        // construction on.
                         USBPATH = matchedPath.Replace(x.SN.ToLowerInvariant(), x.SN);
                     }
                     else

@@ -1,0 +1,7 @@
+namespace FWTool.Models
+{
+    public class RS232
+    {
+        public string connectPort { get; set; }
+    }
+}
