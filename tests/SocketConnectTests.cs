@@ -49,6 +49,24 @@ namespace FWTool.Tests
         }
 
         [Fact]
+        public void GetPrinterInfo_StopsTheWaitWhenThePrinterHangsUp()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Assert.Equal(1, SocketConnect.SocketConnectStatus("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+            listener.AcceptSocket().Close();
+
+            new SocketConnect().SocketSendCmd("Size", Encoding.Default.GetBytes("&GET,PI,E,s\r\n"), "&GET,PI,E,d\r\n", null, null);
+            SocketConnect.disconnect();
+            listener.Stop();
+
+            // MainWindow spins while isReceiveData is false and mRecevieData is null.
+            Assert.True(SocketConnect.isReceiveData);
+            Assert.Null(SocketConnect.mRecevieData);
+            Assert.Equal(0, SocketConnect.connectStatus);
+        }
+
+        [Fact]
         public void SocketConnectStatus_FailsWhereNothingListens()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

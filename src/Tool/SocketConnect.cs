@@ -18,8 +18,8 @@ namespace FWTool.Tool
         /// </summary>
         public static int connectStatus;
         private static Socket socket;
-        private static int timeout = 3000;
-        private static int receiveTimeout = 10000;
+        private static int connectTimeout = 3000;
+        private static int transferTimeout = 10000;
 
         /// <summary>
         /// 連線印表機，連線保留給之後的SocketSendCmd
@@ -31,10 +31,10 @@ namespace FWTool.Tool
             try
             {
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.SendTimeout = receiveTimeout;
-                socket.ReceiveTimeout = receiveTimeout;
+                socket.SendTimeout = transferTimeout;
+                socket.ReceiveTimeout = transferTimeout;
                 IAsyncResult result = socket.BeginConnect(IPAddress.Parse(ip), port, null, null);
-                if (!result.AsyncWaitHandle.WaitOne(timeout))
+                if (!result.AsyncWaitHandle.WaitOne(connectTimeout))
                 {
                     disconnect();
                     return 2;
