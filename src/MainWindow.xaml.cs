@@ -127,7 +127,7 @@ namespace FWTool
             // Runs after InitializeComponent because a file passed on the command line fills the
             // file controls.
             filePathList = getFilePath();
-            // Element 0 is the program path, taken from the argument containing "exe".
+            // Element 0 is the program path, taken from the argument ending in "exe".
             registExtenstion(filePathList[0]);
         }
 
@@ -285,9 +285,9 @@ namespace FWTool
 
             foreach (string arg in args)
             {
-                // Every argument containing "exe" is kept as the program path. Firmware arguments
+                // Every argument ending in "exe" is kept as the program path. Firmware arguments
                 // are opened in order, and the last one stays selected.
-                if (arg.Contains("exe"))
+                if (arg.EndsWith("exe"))
                 {
                     filePath.Add(arg);
                 }
@@ -547,16 +547,17 @@ namespace FWTool
                             {
                                 UpdateFile_btn.IsEnabled = false;
                                 RS232SendFile(binData);
+
+                                // The completion reply is handled by Recieve. startTimer gives a
+                                // fallback that reports completion after timeoutSetting seconds.
+                                serial.DataReceived -= Recieve;
+                                serial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(Recieve); //串口接收數據 
+                                startTimer();
                             }
                             else
                             {
                                 MessageBox.Show(FindResource("FileFormatErrorMsg") as string);
                             }
-
-                            // The completion reply is handled by Recieve. startTimer gives a
-                            // fallback that reports completion after timeoutSetting seconds.
-                            serial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(Recieve); //串口接收數據 
-                            startTimer();
 
                         }
                         else
@@ -646,11 +647,13 @@ namespace FWTool
         private void checkOpenFile()
         {
             keywordStartPosition = 0;
-            FileStream stream = new FileStream(filepath, FileMode.Open);
+            FileStream stream = new FileStream(filepath, FileMode.Open, FileAccess.Read);
 
             BinaryReader reader = new BinaryReader(stream);
             int fileLength = Convert.ToInt32(stream.Length);
             binData = reader.ReadBytes(fileLength);
+            stream.Close();
+            reader.Close();
             // "GDAC" or "GDAW" in the first four bytes marks a file with a 64-byte header and a
             // compressed body. Anything else is treated as raw firmware.
             string signedName = Encoding.Default.GetString(binData).Substring(0, 4);
@@ -708,9 +711,6 @@ namespace FWTool
 
 
             }
-
-            stream.Close();
-            reader.Close();
         }
 
         /// <summary>
@@ -751,9 +751,9 @@ namespace FWTool
             isFileCheck = fileCheck(binData);
             Console.WriteLine("isfilechekc:" + isFileCheck);
             Console.WriteLine("size:" + binData.Length);
-            // The printer model is queried only once. After it is known, later updates reuse
-            // ModelNameP.
-            if (ModelNameP == null)
+            // The printer model is queried until it is known. After that, later updates reuse
+            // ModelNameP; the empty name that boot mode sets is not kept.
+            if (string.IsNullOrEmpty(ModelNameP))
             {
 
                 switch (DeviceType)
@@ -762,7 +762,7 @@ namespace FWTool
                         USBConnectAndSendCmd("PI", "&GET,PI,U,s\r\n", "&GET,PI,U,d\r\n");
                         break;
                     case "RS232":
-                        if (!(bool)rs232.IsChecked && !(bool)BootMode.IsChecked)
+                        if (!(bool)BootMode.IsChecked)
                         {
                             SerialPortConnect();
 
@@ -942,7 +942,7 @@ namespace FWTool
             // gives "1.02". If there is no comma after it, the field is left unchanged.
             int startPosition = 0;
             int endPosition = 0;
-            for (int index = 0; index < data.Length; index++)
+            for (int index = 0; index < data.Length - 2; index++)
             {
                 if (Convert.ToChar(data[index]).ToString() == "E")
                 {
@@ -1092,7 +1092,7 @@ namespace FWTool
             // The first match sets the Model text box as well as the return value.
             if (Encoding.Default.GetString(data).Contains("MODELNAME"))
             {
-                for (int index = 0; index < data.Length; index++)
+                for (int index = 0; index < data.Length - 9; index++)
                 {
                     if (Convert.ToChar(data[index]).ToString() == "M")
                     {
@@ -1136,6 +1136,8 @@ namespace FWTool
         /// </summary>
         private void SerialPortConnect()
         {
+            // An update's Recieve handler would read the info reply on the shared port.
+            serial.DataReceived -= Recieve;
             RS232Connect.CloseSerialPort();
             if (comPort != null && !(bool)usb.IsChecked)
             {
@@ -1278,6 +1280,7 @@ namespace FWTool
         /// </summary>
         public void startTimer()
         {
+            stopTimer();
             timer = new System.Timers.Timer();
             timerCount = 0;
             // Ticks every 1000 ms. After timeoutSetting ticks (9, about 9 seconds) completion is
@@ -1770,7 +1773,7 @@ namespace FWTool
                 {
                     for (int i = 1; i < count; i++)
                     {
-                        Resources.MergedDictionaries.RemoveAt(i);
+                        Resources.MergedDictionaries.RemoveAt(1);
                     }
                 }
 
@@ -1851,7 +1854,7 @@ namespace FWTool
             {
                 for (int i = 1; i < count; i++)
                 {
-                    window.Resources.MergedDictionaries.RemoveAt(i);
+                    window.Resources.MergedDictionaries.RemoveAt(1);
                 }
             }
 

@@ -70,7 +70,7 @@ namespace FWTool
             {
                 for (int index = 1; index < subindex; index++)
                 {
-                    window.Resources.MergedDictionaries.RemoveAt(index);
+                    window.Resources.MergedDictionaries.RemoveAt(1);
                 }
             }
             window.Resources.MergedDictionaries.Add(rd);

@@ -120,6 +120,8 @@ namespace FWTool
             if (source != null)
             {
                 IntPtr windowHandle = source.Handle;
+                // Loaded runs on every return to the page, so the hook added earlier is removed first.
+                source.RemoveHook(UsbNotificationHandler);
                 source.AddHook(UsbNotificationHandler);
                 // USB設備RegisterDeviceNotification
                 USBDetector.RegisterUsbDeviceNotification(windowHandle);

@@ -130,14 +130,22 @@ namespace FWTool
 
             // Set retrieved ethernet MAC
             string mac = null;
-            // Only the first Ethernet adapter found is used; with none, mac stays null and the
-            // Replace below throws.
+            // The first Ethernet adapter with a 6-byte address is used; with none (Wi-Fi only),
+            // the first wireless adapter with one.
             foreach (NetworkInterface netWork in netWorkInterfaces)
             {
+                if (netWork.GetPhysicalAddress().GetAddressBytes().Length != 6)
+                {
+                    continue;
+                }
                 if (netWork.NetworkInterfaceType.Equals(NetworkInterfaceType.Ethernet))
                 {
                     mac = BitConverter.ToString(netWork.GetPhysicalAddress().GetAddressBytes());
                     break;
+                }
+                if (mac == null && netWork.NetworkInterfaceType.Equals(NetworkInterfaceType.Wireless80211))
+                {
+                    mac = BitConverter.ToString(netWork.GetPhysicalAddress().GetAddressBytes());
                 }
             }
             mac = mac.Replace("-", "");
