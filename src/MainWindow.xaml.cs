@@ -182,7 +182,7 @@ namespace FWTool
             }
 
             // The first .gdac file in the current directory is opened automatically.
-            DirectoryInfo d = new DirectoryInfo(System.Environment.CurrentDirectory.ToString());
+            DirectoryInfo d = new DirectoryInfo(System.Environment.CurrentDirectory);
             FileInfo[] foundFiles = d.GetFiles("*.gdac");
             if (foundFiles.Length != 0)
             {
@@ -857,8 +857,6 @@ namespace FWTool
         /// <returns></returns>
         public byte[] checkUpgradeTunnel(byte[] data)
         {
-            char tunnel = Convert.ToChar(data[10]);
-            tunnel.ToString();
             if ((bool)rs232.IsChecked)
             {
                 data[10] = Encoding.ASCII.GetBytes("R")[0];
@@ -1371,8 +1369,7 @@ namespace FWTool
             {
                 ProgressText.Text = "Upgrading,Please Wait...";
                 // Any message other than "FB:OK" is parsed as an integer percentage.
-                int temp = (int)(int.Parse(msg));
-                UploadProgress.Value += temp;
+                UploadProgress.Value += int.Parse(msg);
             }
         }
         private void ReceiveRS232MessageUIUpdate(string msg)
@@ -1386,8 +1383,7 @@ namespace FWTool
 
             try
             {
-                int temp = (int)(int.Parse(msg));
-                UploadProgress.Value += temp;
+                UploadProgress.Value += int.Parse(msg);
                 // RS232 progress is complete when the reported value contains "100".
                 if (msg.Contains("100"))
                 {
