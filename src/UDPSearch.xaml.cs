@@ -54,7 +54,7 @@ namespace FWTool
                 SendData = new Struct.UDP.SEND_CMD();
                 byte[] dataTosend = new byte[255];                
                 SendData = getSendingDataToStruct(SendData, dataTosend, "R");
-                byte[] data2 = StructToBytes(SEND_DATA);
+                byte[] sendBytes = StructToBytes(SEND_DATA);
                 // The receive socket is already bound, so replies that arrive before this thread
                 // reaches Receive are queued, not lost.
                 ThreadReceivInfo = new Thread(receiveINFOData);
@@ -62,7 +62,7 @@ namespace FWTool
                 ThreadReceivInfo.Start();
                 BtnIsEnabled(false);
                 startTimer();
-                sendCmd(data2);
+                sendCmd(sendBytes);
             }
             else
             {
@@ -243,10 +243,9 @@ namespace FWTool
             timer.Interval = 1000;
             timer.Elapsed += new ElapsedEventHandler(timerTick);
             timer.Start();
-            // This countdown start is fixed at 3 and separate from timeoutSetting. With a 1000 ms
-            // interval the label shows (3), then (2), (1), (0), and the search stops on the third
-            // tick.
-            countTimer = 3;
+            // The countdown starts at timeoutSetting (3). With a 1000 ms interval the label shows
+            // (3), then (2), (1), (0), and the search stops on the third tick.
+            countTimer = timeoutSetting;
             this.Dispatcher.BeginInvoke(new Action(() => SearchBtn.Content = this.FindResource("SearchTcp") as String + "(" + countTimer.ToString() + ")"), null);
         }
 
