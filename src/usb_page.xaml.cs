@@ -87,8 +87,8 @@ namespace FWTool
             const int DbtDevicearrival = 0x8000;
             if (msg == WmDevicechange)
             {
-                int NumberOfDevice = (int)wparam;
-                switch (NumberOfDevice)
+                int deviceEvent = (int)wparam;
+                switch (deviceEvent)
                 {
                     case DbtDevicearrival:
                         viewmodel.removePort(usbList);

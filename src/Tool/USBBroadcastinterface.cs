@@ -9,7 +9,7 @@ namespace FWTool.Tool
     public struct USBBroadcastinterface
     {
         internal int Size;
-        internal int USBType;
+        internal int DeviceType;
         internal int Reserved;
         internal Guid ClassGuid;
         internal short Name;

@@ -18,7 +18,7 @@ namespace FWTool.Tool
         {
             USBBroadcastinterface dbi = new USBBroadcastinterface
             {
-                USBType = DBT_DEVTYP_DEVICEINTERFACE,
+                DeviceType = DBT_DEVTYP_DEVICEINTERFACE,
                 Reserved = 0,
                 ClassGuid = GUID_DEVINTERFACE_USB_DEVICE,
                 Name = 0
