@@ -83,8 +83,8 @@ namespace FWTool
                         cPort.Remove(cPort[i]);
                     }
                 }
-                var strAbb = new RS232 { connectPort = cPort[i] };
-                rs232List.Add(strAbb);
+                var portItem = new RS232 { connectPort = cPort[i] };
+                rs232List.Add(portItem);
                 // Each added port becomes the selection, so the last listed port ends up selected.
                 connection.SelectedItem = viewmodel.addPort(cPort[i]);
             }
